@@ -241,6 +241,101 @@ namespace ObleRio
             Controls.Add(panel);
         }
     }
+
+    /// <summary>
+    /// ObleRio alətlərinin ümumi köməkçiləri: başlatma, brend rəngləri və şriftləri, düymələr, mesajlar.
+    /// </summary>
+    public static class Ky
+    {
+        public static void Run(Func<Form> create)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(create());
+        }
+
+        public static readonly Color Back = Color.FromArgb(244, 245, 247);
+        public static readonly Color Dark = Color.FromArgb(33, 37, 41);
+        public static readonly Color Gray = Color.FromArgb(108, 117, 125);
+        public static readonly Color Red = Color.FromArgb(200, 16, 46);
+        public static readonly Color Yellow = Color.FromArgb(255, 193, 7);
+        public static readonly Color Green = Color.FromArgb(25, 135, 84);
+
+        public static readonly Font UiFont = new Font("Segoe UI", 10f);
+        public static readonly Font UiBold = new Font("Segoe UI", 10f, FontStyle.Bold);
+        public static readonly Font TitleFont = new Font("Segoe UI", 18f, FontStyle.Bold);
+        public static readonly Font SubFont = new Font("Segoe UI", 10f);
+
+        // The brand art is not in the sources, so the icon, mark and logo are blank placeholders.
+        public static readonly Image Mark = Blank(48);
+        public static readonly Image Logo = Blank(200);
+        public static readonly Icon AppIcon = Icon.FromHandle(Blank(32).GetHicon());
+
+        static Bitmap Blank(int size)
+        {
+            var bmp = new Bitmap(size, size);
+            using (var g = Graphics.FromImage(bmp)) g.Clear(Back);
+            return bmp;
+        }
+
+        public static string Version => typeof(Ky).Assembly.GetName().Version.ToString(3);
+
+        public static bool ShotMode => Environment.GetCommandLineArgs().Any(a => a.StartsWith("--kyshot="));
+
+        public static Button Btn(string text, bool primary, EventHandler click)
+        {
+            var b = new Button
+            {
+                Text = text, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                Padding = new Padding(8, 2, 8, 2), FlatStyle = FlatStyle.Flat, Cursor = Cursors.Hand,
+                BackColor = primary ? Red : Color.White, ForeColor = primary ? Color.White : Dark
+            };
+            b.FlatAppearance.BorderColor = primary ? Red : Gray;
+            b.Click += click;
+            return b;
+        }
+
+        public static void StyleGrid(DataGridView g)
+        {
+            g.BackgroundColor = Color.White;
+            g.BorderStyle = BorderStyle.None;
+            g.RowHeadersVisible = false;
+            g.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+            g.AllowUserToResizeRows = false;
+            g.EnableHeadersVisualStyles = false;
+            g.ColumnHeadersDefaultCellStyle.BackColor = Dark;
+            g.ColumnHeadersDefaultCellStyle.ForeColor = Color.White;
+            g.ColumnHeadersDefaultCellStyle.Font = UiBold;
+            g.DefaultCellStyle.SelectionBackColor = Yellow;
+            g.DefaultCellStyle.SelectionForeColor = Dark;
+        }
+
+        public static string Hr(long bytes)
+        {
+            string[] units = { "B", "KB", "MB", "GB", "TB" };
+            double v = bytes; int u = 0;
+            while (v >= 1024 && u < units.Length - 1) { v /= 1024; u++; }
+            return v.ToString("0.##") + " " + units[u];
+        }
+
+        public static void Info(IWin32Window owner, string text) =>
+            MessageBox.Show(owner, text, "ObleRio", MessageBoxButtons.OK, MessageBoxIcon.Information);
+
+        public static void Error(IWin32Window owner, Exception ex, string text) =>
+            MessageBox.Show(owner, text + "\n\n" + ex.Message, "ObleRio", MessageBoxButtons.OK, MessageBoxIcon.Error);
+
+        public static void OpenUrl(string url)
+        {
+            // Mono's shell execute does not hand addresses on to xdg-open, so off Windows it is
+            // called by name. A machine with no browser must not bring the window down: the user
+            // is told instead.
+            var start = Environment.OSVersion.Platform == PlatformID.Unix
+                ? new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false }
+                : new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true };
+            try { System.Diagnostics.Process.Start(start)?.Dispose(); }
+            catch (Exception ex) { Error(null, ex, "Sayt açılmadı: " + url); }
+        }
+    }
 }
 
 namespace ObleRio.TehlukesizSilme
