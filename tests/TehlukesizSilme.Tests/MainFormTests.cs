@@ -161,7 +161,8 @@ namespace ObleRio.TehlukesizSilme.Tests
                         Assert.StartsWith("ObleRio haqqında", seen);
                     }
                     Modal(() => form.ShowAbout(), about => { Click(about, "oblerio.az saytına keç"); Click(about, "Bağla"); });
-                    Call(All<LinkLabel>(form).Single(), "OnLinkClicked", new LinkLabelLinkClickedEventArgs(All<LinkLabel>(form).Single().Links[0]));
+                    var footer = All<LinkLabel>(form).Single();
+                    Call(footer, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(footer.Links[0]));
                 });
                 PumpUntil(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 2);
                 Assert.Equal(new[] { "https://oblerio.az", "https://oblerio.az" }, File.ReadAllLines(opened));
