@@ -219,8 +219,8 @@ namespace ObleRio
             var sep = new Panel { Size = new Size(640, 3), Margin = new Padding(0, 14, 0, 10) };
             sep.Paint += (s, e) =>
             {
-                e.Graphics.FillRectangle(new SolidBrush(Ky.Red), 0, 0, sep.Width * 62 / 100, 3);
-                e.Graphics.FillRectangle(new SolidBrush(Ky.Yellow), sep.Width * 62 / 100, 0, sep.Width, 3);
+                using (var red = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(red, 0, 0, sep.Width * 62 / 100, 3);
+                using (var yellow = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(yellow, sep.Width * 62 / 100, 0, sep.Width, 3);
             };
             panel.Controls.Add(sep);
             panel.Controls.Add(L("ObleRio – 1C proqramlaşdırma və təhsil mərkəzi", Ky.UiBold, Ky.Red, 640, new Padding(0, 0, 0, 6)));
@@ -442,8 +442,9 @@ namespace ObleRio.TehlukesizSilme
         async System.Threading.Tasks.Task Sil()
         {
             if (_files.Count == 0) { Ky.Info(this, "Əvvəlcə fayl əlavə edin."); return; }
-            // In screenshot mode the delete button only shows a preview and never touches files.
-            if (Ky.ShotMode) { Preview(); return; }
+            // In screenshot mode, and while the sample is in the list, the delete button only shows
+            // a preview and never touches files.
+            if (Ky.ShotMode || _files.Any(f => f.Sample)) { Preview(); return; }
             if (!_confirm.Checked) { Ky.Info(this, "Silmədən əvvəl təsdiq qutusunu işarələməlisiniz. Bu əməliyyat geri qaytarıla bilməz."); return; }
             int passes = (int)_pass.Value; long t = _files.Sum(f => f.Size);
             // No is the default button, so pressing Enter does not confirm the deletion.
@@ -451,6 +452,10 @@ namespace ObleRio.TehlukesizSilme
                 "Qeyd: SSD/flash disklərdə wear-leveling səbəbindən tam silinmə zəmanətli deyil.\n\nDavam edilsin?", "Son təsdiq", MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.Yes) return;
             _bar.Visible = true; _bar.Value = 0; _bar.Maximum = _files.Count;
             Cursor = Cursors.WaitCursor;
+            // The list must not change, nor a second wipe start, while the loop awaits, so the
+            // buttons of the body stay off until it ends.
+            var locked = Body.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<ButtonBase>().ToList();
+            locked.ForEach(c => c.Enabled = false);
             int ok = 0, fail = 0;
             for (int i = 0; i < _files.Count; i++)
             {
@@ -466,7 +471,7 @@ namespace ObleRio.TehlukesizSilme
                 catch (Exception ex) { row.Cells[2].Value = "XƏTA: " + ex.Message; row.Cells[2].Style.ForeColor = Ky.Red; fail++; }
                 _bar.Value = i + 1;
             }
-            _bar.Visible = false; Cursor = Cursors.Default;
+            _bar.Visible = false; Cursor = Cursors.Default; locked.ForEach(c => c.Enabled = true);
             Status = $"Tamamlandı: {ok} fayl təhlükəsiz silindi" + (fail > 0 ? ", " + fail + " xəta" : "") + ".";
         }
 
@@ -501,22 +506,24 @@ namespace ObleRio.TehlukesizSilme
             // Adı da təsadüfi et ki, köhnə fayl adı iz qoymasın, sonra sil
             string dest = Path.Combine(Path.GetDirectoryName(path), Guid.NewGuid().ToString("N"));
             // If the rename fails, the file is deleted under its original name.
-            try { File.Move(path, dest); File.Delete(dest); } catch { File.Delete(path); }
+            try { File.Move(path, dest); } catch { dest = path; }
+            File.Delete(dest);
         }
 
         void Numune()
         {
             _files.Clear();
             // This sample data only fills the grid; nothing here is ever wiped, because Sil
-            // returns after the preview in screenshot mode.
+            // returns after the preview while a sample file is in the list.
             _files.Add(new Fayl { Path = @"D:\1C_Yedek\ticaret_2026-09-01.dt", Size = 882_900_992 });
             _files.Add(new Fayl { Path = @"D:\1C_Yedek\ticaret_2026-09-01.bak", Size = 1_237_319_680 });
             _files.Add(new Fayl { Path = @"C:\Temp\musteri_siyahisi.xlsx", Size = 2_514_944 });
+            foreach (var f in _files) f.Sample = true;
             Refresh2(); Preview();
         }
 
         protected override void PrepareShot() { Numune(); }   // skrinşot: siyahı və önizləmə doludur
 
-        class Fayl { public string Path; public long Size; }
+        class Fayl { public string Path; public long Size; public bool Sample; }
     }
 }

@@ -118,7 +118,11 @@ namespace ObleRio.TehlukesizSilme.Tests
                 Assert.True(File.Exists(plain) && File.Exists(locked));
 
                 Modal(() => Click(form, "Təhlükəsiz sil"), f => Press(f, DialogResult.Yes));
+                // The list stays as it is while the wipe awaits its first file, and the buttons
+                // come back when it ends.
+                Click(form, "Siyahını təmizlə");
                 PumpUntil(() => form.Status.StartsWith("Tamamlandı"));
+                Assert.All(All<Button>(form), b => Assert.True(b.Enabled));
                 var rows = Rows(form).ToDictionary(r => Path.GetFileName(r[0]), r => r[2]);
                 Assert.Equal("Silindi (3 keçid)", rows["a.dt"]);
                 Assert.Equal("Silindi (3 keçid)", rows["b.bak"]);
