@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace ObleRio
@@ -88,40 +88,39 @@ namespace ObleRio
             KeyDown += (s, e) => { if (e.KeyCode == Keys.F1) { ShowAbout(); e.Handled = true; } };
 
             // Skrinşot rejimi: --kyshot=fayl.png
-            string shot = System.Linq.Enumerable.FirstOrDefault(Environment.GetCommandLineArgs(), a => a.StartsWith("--kyshot="));
+            string shot = Environment.GetCommandLineArgs().FirstOrDefault(a => a.StartsWith("--kyshot="));
             // Screenshot mode runs only when a --kyshot= argument is present; otherwise the form
             // behaves normally.
             if (shot != null)
             {
-                bool about = System.Linq.Enumerable.Contains(Environment.GetCommandLineArgs(), "--kyabout");
+                bool about = Environment.GetCommandLineArgs().Contains("--kyabout");
                 Shown += async (s, e) =>
                 {
                     // The waits give the window time to finish its layout and painting before the
                     // sample data is prepared and the screen is copied.
-                    await System.Threading.Tasks.Task.Delay(1500);
+                    await Task.Delay(1500);
                     // A failure while preparing the sample is ignored so that the current state is
                     // captured anyway.
                     try { await PrepareShotAsync(); } catch { /* nümunə tapılmadı — cari vəziyyətdə çəkirik */ }
-                    await System.Threading.Tasks.Task.Delay(1500);
+                    await Task.Delay(1500);
                     // A form registered through ShowCentered takes priority over the main window.
-                    Form target = ShotTarget ?? (Form)this;
+                    Form target = ShotTarget ?? this;
                     if (about)
                     {
                         var ab = new KyAbout(_title, _subtitle, _aboutText) { StartPosition = FormStartPosition.CenterParent };
                         ab.Show(this);
                         target = ab;
-                        await System.Threading.Tasks.Task.Delay(800);
+                        await Task.Delay(800);
                     }
                     target.TopMost = true;          // əks halda skrinşota əsas pəncərə düşür
                     target.Activate();
                     target.Refresh();
-                    await System.Threading.Tasks.Task.Delay(600);
+                    await Task.Delay(600);
                     // Yalnız bu alətin pəncərəsi (kölgə daxil), digərləri deyil
                     Rectangle win = target.Bounds;
-                    RECT r;
                     // Attribute 9 asks DWM for the window frame bounds; if the call does not
                     // return 0, the plain form bounds are used instead.
-                    if (DwmGetWindowAttribute(target.Handle, 9, out r, Marshal.SizeOf(typeof(RECT))) == 0)
+                    if (DwmGetWindowAttribute(target.Handle, 9, out RECT r, Marshal.SizeOf(typeof(RECT))) == 0)
                         win = Rectangle.FromLTRB(r.L, r.T, r.R, r.B);
                     using (var bmp = new Bitmap(win.Width, win.Height))
                     {
@@ -139,7 +138,7 @@ namespace ObleRio
 
         /// <summary>Skrinşot üçün — formada real nümunə göstər.</summary>
         protected virtual void PrepareShot() { }
-        protected virtual System.Threading.Tasks.Task PrepareShotAsync() { PrepareShot(); return System.Threading.Tasks.Task.CompletedTask; }
+        protected virtual Task PrepareShotAsync() { PrepareShot(); return Task.CompletedTask; }
 
         /// <summary>Skrinşot: çəkiləcək forma (boşdursa əsas pəncərə).</summary>
         protected Form ShotTarget;
@@ -426,8 +425,7 @@ namespace ObleRio.TehlukesizSilme
             // Grid rows are rebuilt in the same order as _files, because Sil matches them by
             // index.
             foreach (var f in _files) _grid.Rows.Add(f.Path, Ky.Hr(f.Size), "Gözləyir");
-            long t = _files.Sum(f => f.Size);
-            Status = _files.Count + " fayl · cəmi " + Ky.Hr(t);
+            Status = _files.Count + " fayl · cəmi " + Ky.Hr(_files.Sum(f => f.Size));
         }
 
         void Preview()
@@ -439,7 +437,7 @@ namespace ObleRio.TehlukesizSilme
             Status = $"ÖNİZLƏMƏ: {_files.Count} fayl, {Ky.Hr(t)}, {p} keçid — ümumi {Ky.Hr(t * p)} yazılacaq. Heç nə silinmədi.";
         }
 
-        async System.Threading.Tasks.Task Sil()
+        async Task Sil()
         {
             if (_files.Count == 0) { Ky.Info(this, "Əvvəlcə fayl əlavə edin."); return; }
             // In screenshot mode, and while the sample is in the list, the delete button only shows
@@ -465,7 +463,7 @@ namespace ObleRio.TehlukesizSilme
                     row.Cells[2].Value = "Üzərinə yazılır..."; row.Cells[2].Style.ForeColor = Ky.Dark; _grid.Refresh();
                     // The overwrite runs on a worker thread, while the status cells and the
                     // progress bar are updated back on the UI thread after each await.
-                    await System.Threading.Tasks.Task.Run(() => Wipe(f.Path, passes));
+                    await Task.Run(() => Wipe(f.Path, passes));
                     row.Cells[2].Value = "Silindi (" + passes + " keçid)"; row.Cells[2].Style.ForeColor = Ky.Green; ok++;
                 }
                 catch (Exception ex) { row.Cells[2].Value = "XƏTA: " + ex.Message; row.Cells[2].Style.ForeColor = Ky.Red; fail++; }
