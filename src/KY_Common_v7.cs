@@ -53,8 +53,8 @@ namespace ObleRio
                 // The stripe is split 62/38 by integer math, for example a width of 1000 gives 620
                 // pixels of red and 380 of yellow.
                 int w = stripe.Width * 62 / 100;
-                using (var b1 = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(b1, 0, 0, w, 4);
-                using (var b2 = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(b2, w, 0, stripe.Width - w, 4);
+                using (var red = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(red, 0, 0, w, 4);
+                using (var yellow = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(yellow, w, 0, stripe.Width - w, 4);
             };
             // Resizing does not repaint the whole panel by default, so without this the split
             // point would stay at the old width.
@@ -62,7 +62,7 @@ namespace ObleRio
 
             var foot = new Panel { Dock = DockStyle.Bottom, Height = 28, BackColor = Ky.Dark };
             _status = new Label { Dock = DockStyle.Fill, ForeColor = Color.White, TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(10, 0, 0, 0), Text = "Hazırdır" };
-            var foot2 = new LinkLabel
+            var siteLink = new LinkLabel
             {
                 Dock = DockStyle.Right, AutoSize = true,
                 TextAlign = ContentAlignment.MiddleRight, Padding = new Padding(0, 6, 10, 0),
@@ -71,9 +71,9 @@ namespace ObleRio
             };
             // The link area covers only the trailing site name, so it is computed from the end of
             // the text and stays correct if the leading text changes.
-            foot2.LinkArea = new LinkArea(foot2.Text.Length - "oblerio.az".Length, "oblerio.az".Length);
-            foot2.LinkClicked += (s, e) => Ky.OpenUrl("https://oblerio.az");
-            foot.Controls.Add(_status); foot.Controls.Add(foot2);
+            siteLink.LinkArea = new LinkArea(siteLink.Text.Length - "oblerio.az".Length, "oblerio.az".Length);
+            siteLink.LinkClicked += (s, e) => Ky.OpenUrl("https://oblerio.az");
+            foot.Controls.Add(_status); foot.Controls.Add(siteLink);
 
             Body = new Panel { Dock = DockStyle.Fill, Padding = new Padding(12), BackColor = Ky.Back };
             // WinForms docks the last-added control first, so the footer, header and stripe claim
@@ -368,7 +368,7 @@ namespace ObleRio.TehlukesizSilme
                 using (var dlg = new FolderBrowserDialog { Description = "Qovluqdakı bütün fayllar əlavə olunacaq" })
                     if (dlg.ShowDialog(this) == DialogResult.OK) AddFolder(dlg.SelectedPath);
             }));
-            top.Controls.Add(Ky.Btn("Siyahını təmizlə", false, (s, e) => { _files.Clear(); Refresh2(); }));
+            top.Controls.Add(Ky.Btn("Siyahını təmizlə", false, (s, e) => { _files.Clear(); RefreshGrid(); }));
             top.Controls.Add(new Label { Text = "Keçid sayı:", AutoSize = true, ForeColor = Ky.Gray, Margin = new Padding(16, 8, 4, 0) });
             _pass.Font = Ky.UiFont; _pass.Margin = new Padding(0, 5, 0, 0);
             top.Controls.Add(_pass);
@@ -384,12 +384,12 @@ namespace ObleRio.TehlukesizSilme
 
             var bottom = new Panel { Dock = DockStyle.Bottom, Height = 96, BackColor = Color.White, Padding = new Padding(14, 8, 14, 8) };
             _confirm.Location = new Point(14, 10);
-            var go = Ky.Btn("Yalnız göstər (önizləmə)", false, (s, e) => Preview());
-            go.Location = new Point(14, 40);
+            var preview = Ky.Btn("Yalnız göstər (önizləmə)", false, (s, e) => Preview());
+            preview.Location = new Point(14, 40);
             var wipe = Ky.Btn("Təhlükəsiz sil", true, async (s, e) => await Sil());
             wipe.Location = new Point(230, 40);
             var sep = new Panel { Dock = DockStyle.Top, Height = 3, BackColor = Ky.Yellow };
-            bottom.Controls.Add(_confirm); bottom.Controls.Add(go); bottom.Controls.Add(wipe); bottom.Controls.Add(_bar); bottom.Controls.Add(sep);
+            bottom.Controls.Add(_confirm); bottom.Controls.Add(preview); bottom.Controls.Add(wipe); bottom.Controls.Add(_bar); bottom.Controls.Add(sep);
 
             Body.Controls.Add(_grid); Body.Controls.Add(bottom); Body.Controls.Add(top);
             Status = "Faylları əlavə edin, keçid sayını seçin. Əvvəlcə \"Yalnız göstər\" ilə yoxlayın; silmək üçün təsdiq qutusunu işarələyin.";
@@ -405,7 +405,7 @@ namespace ObleRio.TehlukesizSilme
                 if (File.Exists(path) && !_files.Any(f => f.Path == path))
                 {
                     _files.Add(new Fayl { Path = path, Size = new FileInfo(path).Length });
-                    Refresh2();
+                    RefreshGrid();
                 }
             }
             catch { }
@@ -419,7 +419,7 @@ namespace ObleRio.TehlukesizSilme
             catch (Exception ex) { Ky.Error(this, ex, "Qovluq oxunmadı"); }
         }
 
-        void Refresh2()
+        void RefreshGrid()
         {
             _grid.Rows.Clear();
             // Grid rows are rebuilt in the same order as _files, because Sil matches them by
@@ -517,7 +517,7 @@ namespace ObleRio.TehlukesizSilme
             _files.Add(new Fayl { Path = @"D:\1C_Yedek\ticaret_2026-09-01.bak", Size = 1_237_319_680 });
             _files.Add(new Fayl { Path = @"C:\Temp\musteri_siyahisi.xlsx", Size = 2_514_944 });
             foreach (var f in _files) f.Sample = true;
-            Refresh2(); Preview();
+            RefreshGrid(); Preview();
         }
 
         protected override void PrepareShot() { Numune(); }   // skrinşot: siyahı və önizləmə doludur
